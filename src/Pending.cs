@@ -1,0 +1,35 @@
+using System;
+
+unsafe partial class Module
+{
+    // [Sound]
+    public static int ReadMMIO(HMMIO__* hmmio, _MMCKINFO* pckInRIFF, tWAVEFORMATEX** ppwfxInfo) => throw new NotSupportedException("[Sound]");
+    public static int WaveReadFile(HMMIO__* hmmio, uint cbRead, byte* pbDest, _MMCKINFO* pckIn, uint* cbActualRead) => throw new NotSupportedException("[Sound]");
+    public static void wb(CSound* sound, int position, bool loop) => throw new NotSupportedException("[Sound]");
+    public static void wc(CSound* sound) => throw new NotSupportedException("[Sound]");
+    public static void wd(CSound* sound) => throw new NotSupportedException("[Sound]");
+    // [Models]
+    public static void te(MY_HIERARCHY* hierarchy) => throw new NotSupportedException("[Models]");
+    public static int vr(CSkinXFile* skinXFile, CSkinXFile* target, _D3DXMESHCONTAINER* meshContainer) => throw new NotSupportedException("[Models]");
+    public static void vu(CSkinXFile* skinXFile, IDirect3DDevice9* device, MYMESHCONTAINER* meshContainer, MYFRAME* frame) => throw new NotSupportedException("[Models]");
+    public static void vx(CSkinXFile* skinXFile, IDirect3DDevice9* device, D3DXMATRIX matrix) => throw new NotSupportedException("[Models]");
+    public static void vy(CSkinXFile* skinXFile) => throw new NotSupportedException("[Models]");
+    public static void rq(CSkinObject* skinObject) => throw new NotSupportedException("[Models]");
+    // [World]
+    public static void UpdataBox(BBOX* box, D3DXVECTOR3 position) => throw new NotSupportedException("[World]");
+    public static void ti(BBOX* box) => throw new NotSupportedException("[World]");
+    public static void uj(CStage* stage) => throw new NotSupportedException("[World]");
+    public static void ul(CStage* stage) => throw new NotSupportedException("[World]");
+    public static void uf(ENEMY* enemy) => throw new NotSupportedException("[World]");
+    public static void ua(CEnemy* enemy) => throw new NotSupportedException("[World]");
+    public static void uq(CEfect* efect) => throw new NotSupportedException("[World]");
+    // [Game]
+    public static void SelectRender() => throw new NotSupportedException("[Game]");
+    public static void SelectUpdata() => throw new NotSupportedException("[Game]");
+    public static void GameRender() => throw new NotSupportedException("[Game]");
+    public static void GameUpdata() => throw new NotSupportedException("[Game]");
+    public static void LoadGame() { }
+    // [Editor]
+    public static void StageCreateRender() => throw new NotSupportedException("[Editor]");
+    public static void StageCreateUpdata() => throw new NotSupportedException("[Editor]");
+}
