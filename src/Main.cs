@@ -22,12 +22,10 @@ unsafe partial class Module
 
     public static int Main()
     {
-        Level = ReadLevel();
-        if (InitWindow() == null || InitDirect3D() < 0)
+        if (InitGame() < 0)
         {
             return 1;
         }
-        LoadGame();
         ShowWindow(hWnd, 1);
         UpdateWindow(hWnd);
         timeBeginPeriod(1u);
@@ -58,6 +56,21 @@ unsafe partial class Module
         }
         timeEndPeriod(1u);
         ReleaseGame();
+        return 0;
+    }
+
+    /// <summary>
+    /// Level, the window, the device and font, DirectSound and the game's resources.
+    /// </summary>
+    public static int InitGame()
+    {
+        Level = ReadLevel();
+        if (InitWindow() == null || InitDirect3D() < 0)
+        {
+            return E_FAIL;
+        }
+        InitDirectSound();
+        LoadGame();
         return 0;
     }
 
@@ -141,9 +154,11 @@ unsafe partial class Module
     public static void ReleaseGame()
     {
         Release(lpFont);
+        Release(lpDS);
         Release(lpD3DDevice);
         Release(lpD3D);
         lpFont = null;
+        lpDS = null;
         lpD3DDevice = null;
         lpD3D = null;
     }

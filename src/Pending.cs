@@ -2,12 +2,6 @@ using System;
 
 unsafe partial class Module
 {
-    // [Sound]
-    public static int ReadMMIO(HMMIO__* hmmio, _MMCKINFO* pckInRIFF, tWAVEFORMATEX** ppwfxInfo) => throw new NotSupportedException("[Sound]");
-    public static int WaveReadFile(HMMIO__* hmmio, uint cbRead, byte* pbDest, _MMCKINFO* pckIn, uint* cbActualRead) => throw new NotSupportedException("[Sound]");
-    public static void wb(CSound* sound, int position, bool loop) => throw new NotSupportedException("[Sound]");
-    public static void wc(CSound* sound) => throw new NotSupportedException("[Sound]");
-    public static void wd(CSound* sound) => throw new NotSupportedException("[Sound]");
     // [Models]
     public static void te(MY_HIERARCHY* hierarchy) => throw new NotSupportedException("[Models]");
     public static int vr(CSkinXFile* skinXFile, CSkinXFile* target, _D3DXMESHCONTAINER* meshContainer) => throw new NotSupportedException("[Models]");

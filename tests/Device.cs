@@ -11,9 +11,7 @@ public sealed unsafe class Device
 {
     public Device()
     {
-        Module.InitWindow();
-        Assert.True(Module.InitDirect3D() >= 0);
-        Module.LoadGame();
+        Assert.Equal(0, Module.InitGame());
     }
 
     [DllImport("USER32.dll")]
