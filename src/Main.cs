@@ -142,6 +142,8 @@ unsafe partial class Module
             return hr;
         }
         lpD3DDevice = device;
+        // D3DRS_CULLMODE, D3DCULL_NONE
+        SetRenderState(22u, 1u);
         fixed (byte* face = "Courier New\0"u8)
         {
             fixed (ID3DXFont** font = &lpFont)
@@ -174,6 +176,11 @@ unsafe partial class Module
         {
             ((delegate* unmanaged[Stdcall]<void*, uint>)Vt(com, 2))(com);
         }
+    }
+
+    public static void SetRenderState(uint state, uint value)
+    {
+        ((delegate* unmanaged[Stdcall]<IDirect3DDevice9*, uint, uint, int>)Vt(lpD3DDevice, 57))(lpD3DDevice, state, value);
     }
 
     public static void* Alloc(uint size)

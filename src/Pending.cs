@@ -2,13 +2,6 @@ using System;
 
 unsafe partial class Module
 {
-    // [Models]
-    public static void te(MY_HIERARCHY* hierarchy) => throw new NotSupportedException("[Models]");
-    public static int vr(CSkinXFile* skinXFile, CSkinXFile* target, _D3DXMESHCONTAINER* meshContainer) => throw new NotSupportedException("[Models]");
-    public static void vu(CSkinXFile* skinXFile, IDirect3DDevice9* device, MYMESHCONTAINER* meshContainer, MYFRAME* frame) => throw new NotSupportedException("[Models]");
-    public static void vx(CSkinXFile* skinXFile, IDirect3DDevice9* device, D3DXMATRIX matrix) => throw new NotSupportedException("[Models]");
-    public static void vy(CSkinXFile* skinXFile) => throw new NotSupportedException("[Models]");
-    public static void rq(CSkinObject* skinObject) => throw new NotSupportedException("[Models]");
     // [World]
     public static void UpdataBox(BBOX* box, D3DXVECTOR3 position) => throw new NotSupportedException("[World]");
     public static void ti(BBOX* box) => throw new NotSupportedException("[World]");

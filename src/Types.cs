@@ -49,7 +49,7 @@ using System.Runtime.InteropServices;
 [StructLayout(LayoutKind.Sequential, Size = 28)] struct CSkinXFile { }
 [StructLayout(LayoutKind.Sequential, Size = 4)] struct MY_HIERARCHY { }
 [StructLayout(LayoutKind.Sequential, Size = 144)] struct MYFRAME { }
-[StructLayout(LayoutKind.Sequential, Size = 56)] struct MYMESHCONTAINER { }
+[StructLayout(LayoutKind.Sequential, Size = 52)] struct MYMESHCONTAINER { }
 [StructLayout(LayoutKind.Sequential, Size = 8)] struct CSkinObject { }
 [StructLayout(LayoutKind.Sequential, Size = 16)] struct CXFile { }
 [StructLayout(LayoutKind.Sequential, Size = 20)] struct CStage { }
