@@ -155,6 +155,11 @@ unsafe partial class Module
 
     public static void ReleaseGame()
     {
+        ReleaseChara(Chara);
+        ReleaseEnemy(Enemy);
+        ReleaseStage(Stage);
+        ReleaseExpansion(Expansion);
+        ReleaseExpansionEx(ExpansionEx);
         Release(lpFont);
         Release(lpDS);
         Release(lpD3DDevice);
