@@ -79,16 +79,20 @@ unsafe partial class Module
         *(void**)((byte*)stage + 16) = Alloc(100u);
     }
 
+    static _iobuf* OpenFile(sbyte* fname, bool write)
+    {
+        fixed (byte* mode = write ? "wb\0"u8 : "rb\0"u8)
+        {
+            return fopen(fname, (sbyte*)mode);
+        }
+    }
+
     /// <summary>
     /// Reads a 10 x 10 map; a file shorter than that is refused and the map stays as it was.
     /// </summary>
     public static bool LoadMap(CStage* stage, sbyte* fname)
     {
-        _iobuf* file;
-        fixed (byte* mode = "rb\0"u8)
-        {
-            file = fopen(fname, (sbyte*)mode);
-        }
+        _iobuf* file = OpenFile(fname, false);
         if (file == null)
         {
             return false;
@@ -108,11 +112,7 @@ unsafe partial class Module
 
     public static bool SaveMap(CStage* stage, sbyte* fname)
     {
-        _iobuf* file;
-        fixed (byte* mode = "wb\0"u8)
-        {
-            file = fopen(fname, (sbyte*)mode);
-        }
+        _iobuf* file = OpenFile(fname, true);
         if (file == null)
         {
             return false;
