@@ -353,7 +353,8 @@ unsafe partial class Module
 
     /// <summary>
     /// Releases two skin objects (8-byte stride from 232) and two skin files (28-byte stride from
-    /// 8). It then releases the 11 sounds at 14500 and the 5 voices at 14544.
+    /// 8). It then releases the 11 sounds at 14500, the 5 voices at 14544 and the 9 special sounds
+    /// at 14564.
     /// </summary>
     public static void ReleaseChara(CChara* chara)
     {
@@ -370,6 +371,10 @@ unsafe partial class Module
         for (int i = 0; i < 5; i++)
         {
             wd((CSound*)(p + 14544 + i * 4));
+        }
+        for (int i = 0; i < 9; i++)
+        {
+            wd((CSound*)(p + 14564 + i * 4));
         }
     }
 
