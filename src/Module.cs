@@ -491,12 +491,9 @@ unsafe partial class Module
         return vertex;
     }
 
-    /// <summary>
-    /// Arguments are passed straight through in (y, x) order, whatever the parameter names say.
-    /// </summary>
-    public static float atan2f(float _X, float _Y)
+    public static float atan2f(float _Y, float _X)
     {
-        return (float)atan2((double)_X, (double)_Y);
+        return (float)atan2((double)_Y, (double)_X);
     }
 
     public static float sqrtf(float _X)
