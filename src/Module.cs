@@ -722,7 +722,7 @@ unsafe partial class Module
     /// its default: the size is taken from the file. Only one mip level is created. Pixels matching
     /// Color become transparent, and a Color of 0 turns the colour key off.
     /// </summary>
-    public static void LoadText(IDirect3DTexture9** lpTex, sbyte* fname, int W, int H, uint Color)
+    public static void LoadTexture(IDirect3DTexture9** lpTex, sbyte* fname, int W, int H, uint Color)
     {
         if (W == 0)
         {

@@ -276,7 +276,7 @@ unsafe partial class Module
         *(uint*)(f + 20) = colour;
         fixed (byte* name = "data\\efect.bmp\0"u8)
         {
-            LoadText((IDirect3DTexture9**)f, (sbyte*)name, 0, 0, 0u);
+            LoadTexture((IDirect3DTexture9**)f, (sbyte*)name, 0, 0, 0u);
         }
     }
 
