@@ -42,7 +42,7 @@ using System.Runtime.InteropServices;
 [StructLayout(LayoutKind.Sequential, Size = 4)] struct IDirectSound8 { }
 [StructLayout(LayoutKind.Sequential, Size = 4)] struct IDirectSoundBuffer { }
 
-// The game's own types; ../shared/DESIGN.md gives their offsets.
+// The game's own types at their 32-bit sizes; the code's comments give their offsets.
 [StructLayout(LayoutKind.Sequential, Size = 14960)] struct CChara { }
 [StructLayout(LayoutKind.Sequential, Size = 164)] struct BBOX { }
 [StructLayout(LayoutKind.Sequential, Size = 284)] struct ARK { }
