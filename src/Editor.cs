@@ -83,7 +83,7 @@ unsafe partial class Module
         byte* file = stackalloc byte[260];
         tagOFNA ofn = default;
         byte* o = (byte*)&ofn;
-        *(int*)o = 76;
+        *(int*)o = sizeof(tagOFNA);
         *(HWND__**)(o + 4) = hWnd;
         *(byte**)(o + 28) = file;
         *(int*)(o + 32) = 260;

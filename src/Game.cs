@@ -13,15 +13,15 @@ unsafe partial class Module
 
     public static void LoadGame()
     {
-        Chara = (CChara*)Alloc(14960u);
+        Chara = (CChara*)Alloc((uint)sizeof(CChara));
         LoadChara(Chara);
-        Enemy = (CEnemy*)Alloc(48u);
+        Enemy = (CEnemy*)Alloc((uint)sizeof(CEnemy));
         LoadEnemy(Enemy);
-        Stage = (CStage*)Alloc(20u);
+        Stage = (CStage*)Alloc((uint)sizeof(CStage));
         LoadStage(Stage);
-        Expansion = (CExpansion*)Alloc(24u);
+        Expansion = (CExpansion*)Alloc((uint)sizeof(CExpansion));
         InitEfect((CEfect*)Expansion, 0.3f, 0xFFFF80u);
-        ExpansionEx = (CExpansionEx*)Alloc(24u);
+        ExpansionEx = (CExpansionEx*)Alloc((uint)sizeof(CExpansionEx));
         InitEfect((CEfect*)ExpansionEx, 1f, 0x80C0FFu);
         GetCurrentDirectoryA(260u, StartDir);
     }

@@ -102,7 +102,7 @@ unsafe partial class Module
     {
         tagWNDCLASSEXA wc = default;
         byte* w = (byte*)&wc;
-        *(int*)w = 48;
+        *(int*)w = sizeof(tagWNDCLASSEXA);
         *(delegate* unmanaged[Stdcall]<HWND__*, uint, uint, int, int>*)(w + 8) = &WndProc;
         // hCursor IDC_ARROW, hbrBackground BLACK_BRUSH
         *(HICON__**)(w + 28) = LoadCursorA(null, (sbyte*)32512);

@@ -43,7 +43,7 @@ unsafe partial class Module
     [UnmanagedCallersOnly(CallConvs = new[] { typeof(CallConvStdcall) })]
     static int CreateFrame(MY_HIERARCHY* hierarchy, sbyte* name, _D3DXFRAME** ppNewFrame)
     {
-        byte* frame = (byte*)InitMyFrame((MYFRAME*)Alloc(144u));
+        byte* frame = (byte*)InitMyFrame((MYFRAME*)Alloc((uint)sizeof(MYFRAME)));
         *(sbyte**)frame = CopyName(name);
         D3DXMatrixIdentity((D3DXMATRIX*)(frame + 4));
         D3DXMatrixIdentity((D3DXMATRIX*)(frame + 80));
@@ -87,7 +87,7 @@ unsafe partial class Module
     [UnmanagedCallersOnly(CallConvs = new[] { typeof(CallConvStdcall) })]
     static int CreateMeshContainer(MY_HIERARCHY* hierarchy, sbyte* name, byte* pMeshData, byte* pMaterials, void* pEffectInstances, uint NumMaterials, uint* pAdjacency, ID3DXSkinInfo* pSkinInfo, MYMESHCONTAINER** ppNewMeshContainer)
     {
-        byte* m = (byte*)Alloc(52u);
+        byte* m = (byte*)Alloc((uint)sizeof(MYMESHCONTAINER));
         *(sbyte**)m = CopyName(name);
         ID3DXMesh* mesh = *(ID3DXMesh**)(pMeshData + 4);
         ComUInt(mesh, 1);

@@ -24,7 +24,7 @@ unsafe partial class Module
         {
             return E_FAIL;
         }
-        tWAVEFORMATEX* format = (tWAVEFORMATEX*)Alloc(18u);
+        tWAVEFORMATEX* format = (tWAVEFORMATEX*)Alloc((uint)sizeof(tWAVEFORMATEX));
         if (mmioRead(hmmio, (sbyte*)format, 16) != 16 || mmioAscend(hmmio, &ckIn, 0u) != 0u)
         {
             delete(format);
@@ -91,7 +91,7 @@ unsafe partial class Module
     /// </summary>
     public static int LoadSound(CSound* sound, sbyte* fname)
     {
-        byte* wave = stackalloc byte[48];
+        byte* wave = stackalloc byte[sizeof(CWaveSoundRead)];
         CWaveSoundRead* reader = InitWaveSoundRead((CWaveSoundRead*)wave);
         *(IDirectSoundBuffer**)sound = null;
         int hr = lpDS == null ? E_FAIL : OpenWaveSoundRead(reader, fname);

@@ -197,7 +197,7 @@ unsafe partial class Module
     public static ENEMY* AddEnemy(CEnemy* enemy, int x, int z)
     {
         byte* c = (byte*)enemy;
-        byte* e = (byte*)Alloc(680u);
+        byte* e = (byte*)Alloc((uint)sizeof(ENEMY));
         *(CSkinXFile**)e = (CSkinXFile*)(c + 20);
         InitParameta((Parameta*)(e + 8));
         *(int*)(e + 8) = 30;
@@ -285,7 +285,7 @@ unsafe partial class Module
     /// </summary>
     public static void AddEfect(CEfect* efect, D3DXVECTOR3* position)
     {
-        byte* e = (byte*)Alloc(192u);
+        byte* e = (byte*)Alloc((uint)sizeof(EFECT));
         for (int i = 0; i < 4; i++)
         {
             SetVector2((D3DXVECTOR2*)((byte*)InitEfVertex((EFVERTEX*)(e + i * 24)) + 16), i & 1, i >> 1);

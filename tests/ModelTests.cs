@@ -5,7 +5,7 @@ public unsafe class ModelTests
 {
     static CSkinXFile* Load(string file, out int hr)
     {
-        CSkinXFile* model = Module.InitSkinXFile((CSkinXFile*)Module.Alloc(28u));
+        CSkinXFile* model = Module.InitSkinXFile((CSkinXFile*)Module.Alloc((uint)sizeof(CSkinXFile)));
         fixed (byte* name = System.Text.Encoding.ASCII.GetBytes(file + "\0"))
         {
             hr = Module.LoadSkinXFile(model, (sbyte*)name);
@@ -55,7 +55,7 @@ public unsafe class ModelTests
     [Fact]
     public void AStaticModelLoadsWithItsMaterialAndDraws()
     {
-        CXFile* stage = Module.InitXFile((CXFile*)Module.Alloc(16u));
+        CXFile* stage = Module.InitXFile((CXFile*)Module.Alloc((uint)sizeof(CXFile)));
         fixed (byte* name = "data\\stage.x\0"u8)
         {
             Assert.Equal(0, Module.LoadXFile(stage, (sbyte*)name));

@@ -32,7 +32,7 @@ public unsafe class SoundTests
     public void WaveSoundReadReadsTheFormatAndOnlyTheDataChunk()
     {
         File.WriteAllBytes("t.wav", Wave(new byte[] { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10 }));
-        byte* reader = stackalloc byte[48];
+        byte* reader = stackalloc byte[sizeof(CWaveSoundRead)];
         byte* buf = stackalloc byte[100];
         uint read;
         Module.InitWaveSoundRead((CWaveSoundRead*)reader);
@@ -58,7 +58,7 @@ public unsafe class SoundTests
         byte[] file = Wave(new byte[4]);
         file[8] = (byte)'X';
         File.WriteAllBytes("bad.wav", file);
-        byte* reader = stackalloc byte[48];
+        byte* reader = stackalloc byte[sizeof(CWaveSoundRead)];
         Module.InitWaveSoundRead((CWaveSoundRead*)reader);
         fixed (byte* name = "bad.wav\0"u8)
         {
@@ -78,7 +78,7 @@ public unsafe class SoundTests
     [Fact]
     public void ASoundPlaysStopsAndIsReleased()
     {
-        CSound* sound = (CSound*)Module.Alloc(4u);
+        CSound* sound = (CSound*)Module.Alloc((uint)sizeof(CSound));
         fixed (byte* name = "data\\se.wav\0"u8)
         {
             Assert.Equal(0, Module.LoadSound(sound, (sbyte*)name));

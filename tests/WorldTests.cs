@@ -5,7 +5,7 @@ public unsafe class WorldTests
 {
     static BBOX* Box(float x, float z, float yaw)
     {
-        BBOX* box = (BBOX*)Module.Alloc(164u);
+        BBOX* box = (BBOX*)Module.Alloc((uint)sizeof(BBOX));
         Module.InitBox(box, 2f, 2f, 2f, 0f, 0f, 0f);
         float* p = stackalloc float[3] { x, 0f, z };
         Module.PlaceBox(box, yaw, (D3DXVECTOR3*)p);
@@ -50,7 +50,7 @@ public unsafe class WorldTests
     [Fact]
     public void AnEffectIsGoneWhenItsFramesRunOut()
     {
-        CEfect* efect = (CEfect*)Module.Alloc(24u);
+        CEfect* efect = (CEfect*)Module.Alloc((uint)sizeof(CExpansion));
         Module.InitEfect(efect, 0.5f, 0xFFFFFFu);
         float* p = stackalloc float[3];
         Module.AddEfect(efect, (D3DXVECTOR3*)p);
@@ -70,7 +70,7 @@ public unsafe class WorldTests
     [Fact]
     public void ReleaseEnemyLeavesAnEmptyList()
     {
-        CEnemy* enemy = (CEnemy*)Module.Alloc(48u);
+        CEnemy* enemy = (CEnemy*)Module.Alloc((uint)sizeof(CEnemy));
         Module.LoadEnemy(enemy);
         Module.AddEnemy(enemy, 1, 1);
         Module.AddEnemy(enemy, 2, 2);
